@@ -104,7 +104,7 @@ public class CustomProgressBar : UserControl
         g.SmoothingMode = SmoothingMode.AntiAlias;
 
         // Draw background
-        using (SolidBrush backgroundBrush = new SolidBrush(Enabled ? BackColor : ControlPaint.Light(BackColor)))
+        using (SolidBrush backgroundBrush = new SolidBrush(Enabled ? trackColor : ControlPaint.Light(trackColor)))
         {
             g.FillRectangle(backgroundBrush, ClientRectangle);
         }

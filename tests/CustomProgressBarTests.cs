@@ -104,9 +104,13 @@ public class CustomProgressBarTests
     }
 
     [Fact]
-    public void DisabledBarPaintsItsFillLighter()
+    public void DisabledBarPaintsItsFillAndTrackLighter()
     {
-        using var bar = new CustomProgressBar { ProgressBarColor = Color.Blue, Value = 50, Enabled = false };
-        Assert.Equal(ControlPaint.Light(Color.Blue).ToArgb(), Row(bar)[10]);
+        using var bar = new CustomProgressBar { ProgressBarColor = Color.Blue, TrackColor = Color.Red, BackColor = Color.Lime, Value = 50 };
+        Assert.Equal(Color.Red.ToArgb(), Row(bar)[150]);
+        bar.Enabled = false;
+        int[] row = Row(bar);
+        Assert.Equal(ControlPaint.Light(Color.Blue).ToArgb(), row[10]);
+        Assert.Equal(ControlPaint.Light(Color.Red).ToArgb(), row[150]);
     }
 }
