@@ -178,8 +178,9 @@ public class CustomProgressBar : UserControl
             {
                 float visibleStart = Math.Max(0, x);
                 // This value is a width, not an end coordinate, because RectangleF takes a width.
-                // It trims the part of the segment that runs past the right edge.
-                float visibleEnd = Math.Min(segmentWidth, barWidth - Math.Max(0, x));
+                // It is the visible end less the visible start, so it trims the part of the segment
+                // that lies past the left or the right edge.
+                float visibleEnd = Math.Min(barWidth, x + segmentWidth) - visibleStart;
 
                 if (visibleEnd > 0)
                 {
@@ -222,7 +223,7 @@ public class CustomProgressBar : UserControl
                     if (highlightX + highlightHeight > 0 && highlightX < barWidth)
                     {
                         float hVisibleStart = Math.Max(0, highlightX);
-                        float hVisibleEnd = Math.Min(highlightHeight, barWidth - Math.Max(0, highlightX));
+                        float hVisibleEnd = Math.Min(barWidth, highlightX + highlightHeight) - hVisibleStart;
 
                         if (hVisibleEnd > 0)
                         {

@@ -76,6 +76,15 @@ public class CustomProgressBarTests
     }
 
     [Fact]
+    public void SegmentEnteringFromTheLeftStopsAtItsEnd()
+    {
+        using var bar = new CustomProgressBar { TrackColor = Color.Red, Mode = CustomProgressBar.ProgressMode.Indeterminate, AnimationSpeed = 0.1f };
+        typeof(CustomProgressBar).GetMethod("AnimTimer_Tick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(bar, new object[] { null, EventArgs.Empty });
+        // At phase 0.1 the first segment covers x 0..26 and the next starts at about 52.
+        Assert.Equal(Color.Red.ToArgb(), Row(bar)[40]);
+    }
+
+    [Fact]
     public void IndeterminateAnimatesOnlyWhileShownEnabledAndVisible()
     {
         using var form = new Form();
