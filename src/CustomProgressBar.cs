@@ -53,6 +53,12 @@ public class CustomProgressBar : UserControl
         Invalidate();
     }
 
+    protected override void OnHandleCreated(EventArgs e)
+    {
+        base.OnHandleCreated(e);
+        UpdateTimerState();
+    }
+
     protected override void OnVisibleChanged(EventArgs e)
     {
         base.OnVisibleChanged(e);
@@ -68,8 +74,8 @@ public class CustomProgressBar : UserControl
 
     private void UpdateTimerState()
     {
-        // The timer is not started before the handle exists. OnVisibleChanged calls this again
-        // once the control is shown.
+        // The timer is not started before the handle exists. OnHandleCreated calls this again once
+        // the handle is created, and OnVisibleChanged once the control is shown.
         if (!IsHandleCreated)
             return;
 

@@ -104,6 +104,10 @@ public class CustomProgressBarTests
         var timer = (System.Windows.Forms.Timer)typeof(CustomProgressBar).GetField("animTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bar);
         Assert.False(timer.Enabled);
 
+        var added = new CustomProgressBar { Mode = CustomProgressBar.ProgressMode.Indeterminate };
+        form.Controls.Add(added);
+        Assert.True(Changes(added, 10000));
+
         bar.AnimationSpeed = 1f;
         Assert.Equal(0.1f, bar.AnimationSpeed);
         bar.AnimationSpeed = 0f;
