@@ -186,11 +186,11 @@ public class CustomProgressBar : UserControl
                 // This value is a width, not an end coordinate, because RectangleF takes a width.
                 // It is the visible end less the visible start, so it trims the part of the segment
                 // that lies past the left or the right edge.
-                float visibleEnd = Math.Min(barWidth, x + segmentWidth) - visibleStart;
+                float visibleWidth = Math.Min(barWidth, x + segmentWidth) - visibleStart;
 
-                if (visibleEnd > 0)
+                if (visibleWidth > 0)
                 {
-                    RectangleF segmentRect = new RectangleF(visibleStart, 0, visibleEnd, barHeight);
+                    RectangleF segmentRect = new RectangleF(visibleStart, 0, visibleWidth, barHeight);
 
                     // Faded edges and an opaque centre for the gradient
                     Color darkColor = Color.FromArgb((int)(segmentOpacity * 50), primaryColor.R, primaryColor.G, primaryColor.B);
@@ -221,19 +221,19 @@ public class CustomProgressBar : UserControl
                     }
 
                     // Add subtle highlight on top for 3D effect
-                    float highlightHeight = segmentWidth * 0.2f;
+                    float highlightWidth = segmentWidth * 0.2f;
                     // The highlight is centred on the segment and is 20% of its width. For
                     // example, a segment of 60 gives a highlight of 12 placed 24 in from x.
-                    float highlightX = x + (segmentWidth - highlightHeight) / 2f;
+                    float highlightX = x + (segmentWidth - highlightWidth) / 2f;
 
-                    if (highlightX + highlightHeight > 0 && highlightX < barWidth)
+                    if (highlightX + highlightWidth > 0 && highlightX < barWidth)
                     {
                         float hVisibleStart = Math.Max(0, highlightX);
-                        float hVisibleEnd = Math.Min(barWidth, highlightX + highlightHeight) - hVisibleStart;
+                        float hVisibleWidth = Math.Min(barWidth, highlightX + highlightWidth) - hVisibleStart;
 
-                        if (hVisibleEnd > 0)
+                        if (hVisibleWidth > 0)
                         {
-                            RectangleF highlightRect = new RectangleF(hVisibleStart, barHeight * 0.1f, hVisibleEnd, barHeight * 0.3f);
+                            RectangleF highlightRect = new RectangleF(hVisibleStart, barHeight * 0.1f, hVisibleWidth, barHeight * 0.3f);
                             using (SolidBrush highlightBrush = new SolidBrush(Color.FromArgb(
                                 (int)(segmentOpacity * 180),
                                 Math.Min(255, primaryColor.R + 40),
