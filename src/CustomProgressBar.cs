@@ -328,8 +328,8 @@ public class CustomProgressBar : UserControl
                 int range = Math.Max(1, max - min);
                 Rectangle oldRect = ClientRectangle;
                 Rectangle newRect = ClientRectangle;
-                float oldPercent = (float)(val - min) / range;
-                float newPercent = (float)(oldValue - min) / range;
+                float newPercent = (float)(val - min) / range;
+                float oldPercent = (float)(oldValue - min) / range;
                 oldRect.Width = (int)(oldRect.Width * oldPercent);
                 newRect.Width = (int)(newRect.Width * newPercent);
 
