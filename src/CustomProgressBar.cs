@@ -198,14 +198,13 @@ public class CustomProgressBar : UserControl
                     Color lightColor = Color.FromArgb((int)(segmentOpacity * 50), primaryColor.R, primaryColor.G, primaryColor.B);
 
                     // Draw gradient effect across the visible segment
-                    float gradientStart = Math.Max(0, x);
                     float gradientEnd = Math.Min(barWidth, x + segmentWidth);
                     // The gradient is drawn only when it spans more than one pixel. A
                     // LinearGradientBrush whose two points coincide cannot be built.
-                    if (gradientEnd > gradientStart + 1)
+                    if (gradientEnd > visibleStart + 1)
                     {
                         using (LinearGradientBrush gradientBrush = new LinearGradientBrush(
-                            new PointF(gradientStart, 0),
+                            new PointF(visibleStart, 0),
                             new PointF(gradientEnd, 0),
                             darkColor, lightColor))
                         {
